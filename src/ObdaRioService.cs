@@ -36,7 +36,7 @@ namespace ObdaRio
 
         protected override void OnStart(string[] args)
         {
-            string exePath = System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName;
+            string exePath = System.Reflection.Assembly.GetExecutingAssembly().Location;
             string folder = Path.GetDirectoryName(exePath) + "\\Documents\\UploadPath.ini";
             IniFile ini = new IniFile(folder);
             int CheckIntervalInMinutes = Convert.ToInt32(string.IsNullOrEmpty(ini.IniReadValue("Info", "TimeIntervalInMinute")) ? "1" : ini.IniReadValue("Info", "TimeIntervalInMinute")); //check interval in minutes
@@ -78,7 +78,7 @@ namespace ObdaRio
 
         #region Common Mail
 
-        public class PendingMailXML
+        public class PendingMail
         {
             private string _id;
             private string _scheduledDateTime;
@@ -94,6 +94,7 @@ namespace ObdaRio
             private string _mailAttachmentsPath;
             private string _sentOn;
             private string _zipAttachement;
+            private string _filePathName;
 
             public string ID
             {
@@ -166,6 +167,11 @@ namespace ObdaRio
                 get { return _zipAttachement; }
                 set { _zipAttachement = value; }
             }
+            public string FilePathName
+            {
+                get { return _filePathName; }
+                set { _filePathName = value; }
+            }
 
         } // end Mail class
 
@@ -213,7 +219,7 @@ namespace ObdaRio
             {
                 WriteToLog err = new WriteToLog();
                 string folder = "";
-                string exePath = System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName;
+                string exePath = System.Reflection.Assembly.GetExecutingAssembly().Location;
                 folder = Path.GetDirectoryName(exePath) + "\\Documents\\WhatsAppData.ini";
                 IniFile ini = new IniFile(folder);
                 var apibasedsender = ini.IniReadValue("Setting", "APIBASEDSENDER");
@@ -333,7 +339,7 @@ namespace ObdaRio
             {
                 WriteToLog err = new WriteToLog();
                 string folder = "";
-                string exePath = System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName;
+                string exePath = System.Reflection.Assembly.GetExecutingAssembly().Location;
                 folder = Path.GetDirectoryName(exePath) + "\\Documents\\UploadPath.ini";
                 IniFile ini = new IniFile(folder);
                 _url = ini.IniReadValue("SMS", "URL");
@@ -442,11 +448,11 @@ namespace ObdaRio
                             }
                         }
                     }
-                    string exePath1 = System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName;
+                    string exePath1 = System.Reflection.Assembly.GetExecutingAssembly().Location;
                     string folder1 = Path.GetDirectoryName(exePath1);
                     folder1 = folder1 + "\\Documents\\PendingMailRaw\\";
 
-                    string exePath2 = System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName;
+                    string exePath2 = System.Reflection.Assembly.GetExecutingAssembly().Location;
                     string folder2 = Path.GetDirectoryName(exePath2);
                     folder2 = folder2 + "\\Documents\\PendingMail\\";
 
@@ -465,8 +471,8 @@ namespace ObdaRio
                                     // move files to other directory
                                     string sdestinationfile = Path.GetFileNameWithoutExtension(sfile.Name);
                                     sdestinationfile = sdestinationfile + "_" + DateTime.Now.ToString("mmssfff") + ".xml";
-                                    System.IO.File.Copy(folder1 + sfile, folder2 + "\\" + sdestinationfile, true);
-                                    System.IO.File.Delete(folder1 + sfile);
+                                    System.IO.File.Copy(folder1 + sfile.Name, folder2 + "\\" + sdestinationfile, true);
+                                    System.IO.File.Delete(folder1 + sfile.Name);
                                 }
                                 catch (Exception ex)
                                 {
@@ -519,7 +525,7 @@ namespace ObdaRio
 
                 #region get username password and smtpserver from configuration
 
-                exepath = System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName;
+                exepath = System.Reflection.Assembly.GetExecutingAssembly().Location;
                 basefolder = Path.GetDirectoryName(exepath);
                 IniFile ini = new IniFile(basefolder + "\\Documents\\UploadPath.ini");
                 Server = ini.IniReadValue("Info", "ConnectionString");
@@ -760,7 +766,7 @@ namespace ObdaRio
                 string Username = "";
                 string exepath = "";
                 string basefolder = "";
-                exepath = System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName;
+                exepath = System.Reflection.Assembly.GetExecutingAssembly().Location;
                 basefolder = Path.GetDirectoryName(exepath);
                 IniFile ini = new IniFile(basefolder + "\\Documents\\UploadPath.ini");
                 Server = ini.IniReadValue("Info", "ConnectionString");
@@ -914,7 +920,7 @@ namespace ObdaRio
             try
             {
                 err.ErrorLog("Info:- Start zipWhatsAppMessages");
-                String exepath = System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName;
+                String exepath = System.Reflection.Assembly.GetExecutingAssembly().Location;
                 String folder = Path.GetDirectoryName(exepath);
 
                 var dirs = new string[] { folder + "\\Documents\\PendingWhatsApp\\Not Sent", folder + "\\Documents\\PendingWhatsApp\\Sent" };
@@ -1344,7 +1350,7 @@ namespace ObdaRio
             try
             {
                 err.ErrorLog("Info:- SendTelegram Method Start");
-                exePath = System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName;
+                exePath = System.Reflection.Assembly.GetExecutingAssembly().Location;
                 folder = Path.GetDirectoryName(exePath);
                 if (chatid != null && msg != "" && !String.IsNullOrEmpty(Tokenid))
                 {
@@ -1470,7 +1476,7 @@ namespace ObdaRio
                 string Server;
                 string exepath = "";
                 string basefolder = "";
-                exepath = System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName;
+                exepath = System.Reflection.Assembly.GetExecutingAssembly().Location;
                 basefolder = Path.GetDirectoryName(exepath);
                 IniFile ini = new IniFile(basefolder + "\\Documents\\UploadPath.ini");
                 emailsmsstatus = ini.IniReadValue("Info", "emailsmsstatus");

@@ -29,7 +29,7 @@ namespace ObdaRio
             try
             {
                 string docPath;
-                string filepath = Process.GetCurrentProcess().MainModule.FileName;
+                string filepath = System.Reflection.Assembly.GetExecutingAssembly().Location;
                 docPath = Path.GetDirectoryName(filepath);
                 docPath += "\\Documents\\Log\\BackUpLogFile_" + System.DateTime.Now.ToString("yyyyMMdd") + ".txt";
                 // File.Create throws if the Log folder is missing; the catch then reports it to
@@ -51,7 +51,7 @@ namespace ObdaRio
             try
             {
                 string docPath;
-                string filepath = Process.GetCurrentProcess().MainModule.FileName;
+                string filepath = System.Reflection.Assembly.GetExecutingAssembly().Location;
                 docPath = Path.GetDirectoryName(filepath);
                 docPath += "\\Documents\\Log\\ObdaRioErrorAlertLogFile_" + System.DateTime.Now.ToString("yyyyMMdd") + ".txt";
                 if (!File.Exists(docPath))
