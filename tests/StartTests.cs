@@ -13,6 +13,7 @@ namespace ObdaRio.Tests
         {
             ServiceFolder.Reset();
             string lockFile = Path.Combine(Path.GetTempPath(), "ObdaRio.Tests.lock");
+            File.Delete(lockFile);
             ProcessStartInfo start = new ProcessStartInfo("mono-service",
                 "--no-daemon -l:\"" + lockFile + "\" \"" + Path.Combine(ServiceFolder.Bin, "ObdaRio.exe") + "\"");
             start.UseShellExecute = false;
@@ -29,7 +30,8 @@ namespace ObdaRio.Tests
                 }
                 finally
                 {
-                    host.Kill();
+                    // Stopped as the README stops it: SIGTERM, which also removes the lock file.
+                    Process.Start("kill", host.Id.ToString()).WaitForExit();
                     host.WaitForExit();
                 }
             }
