@@ -5,9 +5,10 @@ using Xunit;
 
 namespace ObdaRio.Tests
 {
-    // Every test uses the one Documents folder beside ObdaRio.exe, so they run one at a time.
+    // Every test uses the one Documents folder beside ObdaRio.exe, so they run one at a time, and
+    // the same stand-in servers.
     [CollectionDefinition("Documents")]
-    public class DocumentsCollection { }
+    public class DocumentsCollection : ICollectionFixture<StandIns> { }
 
     /// <summary>The service's Documents folder in the test output, reset before each test.</summary>
     static class ServiceFolder
