@@ -12,6 +12,10 @@ using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Logging;
 
 namespace ObdaRio.Stubs;
 
@@ -27,44 +31,34 @@ public static class HttpStandIn
     private static readonly ConcurrentDictionary<string, string> media = new();
     private static readonly JsonSerializerOptions json = new() { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
-    public static async Task RunAsync(Outbox outbox, int port)
+    // Kestrel, which takes a POST with neither Content-Length nor a body as an empty one, as the
+    // real servers do (the service's Telegram call sends such a POST).
+    public static Task RunAsync(Outbox outbox, int port)
     {
-        HttpListener listener = new HttpListener();
-        listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-        listener.Start();
-        while (true)
+        WebApplicationBuilder builder = WebApplication.CreateSlimBuilder();
+        builder.WebHost.UseKestrel(options => options.Listen(IPAddress.Loopback, port));
+        builder.Logging.ClearProviders();
+        WebApplication app = builder.Build();
+        app.Run(async context =>
         {
-            HttpListenerContext context = await listener.GetContextAsync();
-            _ = Task.Run(() => Handle(context, outbox));
-        }
+            MemoryStream read = new MemoryStream();
+            await context.Request.Body.CopyToAsync(read);
+            (int status, object answer) = Answer(context.Request, read.ToArray(), outbox);
+            context.Response.StatusCode = status;
+            context.Response.ContentType = "application/json";
+            await context.Response.Body.WriteAsync(JsonSerializer.SerializeToUtf8Bytes(answer, json));
+        });
+        return app.RunAsync();
     }
 
-    private static void Handle(HttpListenerContext context, Outbox outbox)
+    private static (int, object) Answer(HttpRequest request, byte[] body, Outbox outbox)
     {
-        HttpListenerRequest request = context.Request;
-        byte[] body;
-        using (MemoryStream read = new MemoryStream())
-        {
-            request.InputStream.CopyTo(read);
-            body = read.ToArray();
-        }
-        (int status, object answer) = Answer(request, body, outbox);
-        byte[] text = JsonSerializer.SerializeToUtf8Bytes(answer, json);
-        context.Response.StatusCode = status;
-        context.Response.ContentType = "application/json";
-        context.Response.ContentLength64 = text.Length;
-        context.Response.OutputStream.Write(text);
-        context.Response.Close();
-    }
-
-    private static (int, object) Answer(HttpListenerRequest request, byte[] body, Outbox outbox)
-    {
-        string path = request.Url.AbsolutePath.TrimEnd('/');
-        string method = request.HttpMethod;
+        string path = request.Path.Value.TrimEnd('/');
+        string method = request.Method;
         Match telegram = Regex.Match(path, "^/bot(.+)/sendMessage$");
         if (method == "GET" && path == "/senderapi")
         {
-            string endpoint = "http://" + request.Url.Authority;
+            string endpoint = "http://" + request.Host.Value;
             return (200, new { WhatsAppData = new { Table = new[] { new { UserName = WhatsAppUser, Passwords = WhatsAppPassword, EndsPoint = endpoint, NameSpaces = WhatsAppNamespace } } } });
         }
         if (method == "POST" && path == "/v1/users/login")
@@ -73,7 +67,7 @@ public static class HttpStandIn
         }
         if (method == "POST" && path.StartsWith("/v1/"))
         {
-            string auth = request.Headers["Authorization"] ?? "";
+            string auth = request.Headers.Authorization.ToString();
             if (!auth.StartsWith("Bearer ") || !tokens.ContainsKey(auth.Substring(7)))
             {
                 return Error(401, "invalid or missing token");
@@ -111,9 +105,9 @@ public static class HttpStandIn
         return Error(404, "no such call: " + method + " " + path);
     }
 
-    private static (int, object) Login(HttpListenerRequest request)
+    private static (int, object) Login(HttpRequest request)
     {
-        string auth = request.Headers["Authorization"] ?? "";
+        string auth = request.Headers.Authorization.ToString();
         string credentials = "";
         if (auth.StartsWith("Basic "))
         {
@@ -168,31 +162,31 @@ public static class HttpStandIn
         return (201, new { messages = new[] { new { id = "gBEG" + Guid.NewGuid().ToString("N") } } });
     }
 
-    private static (int, object) Sms(HttpListenerRequest request, Outbox outbox)
+    private static (int, object) Sms(HttpRequest request, Outbox outbox)
     {
-        if (request.QueryString["API_Key"] != SmsApiKey)
+        if ((string)request.Query["API_Key"] != SmsApiKey)
         {
             return Error(401, "invalid API_Key");
         }
-        string message = request.QueryString["Message"];
-        string mobiles = request.QueryString["MobileNos"];
+        string message = (string)request.Query["Message"];
+        string mobiles = (string)request.Query["MobileNos"];
         if (string.IsNullOrEmpty(message) || string.IsNullOrEmpty(mobiles))
         {
             return Error(400, "Message and MobileNos are needed");
         }
-        string record = string.Join("\n", request.QueryString.AllKeys.Select(k => k + "=" + request.QueryString[k]));
+        string record = string.Join("\n", request.Query.Select(q => q.Key + "=" + q.Value));
         outbox.Save("sms", "sms.txt", Encoding.UTF8.GetBytes(record + "\n"));
         return (200, new { ErrorCode = "000", ErrorMessage = "Done", MessageData = mobiles.Split(',').Select(n => new { Number = n, MessageId = Guid.NewGuid().ToString("N") }) });
     }
 
-    private static (int, object) Telegram(string token, HttpListenerRequest request, Outbox outbox)
+    private static (int, object) Telegram(string token, HttpRequest request, Outbox outbox)
     {
         if (token != TelegramBotToken)
         {
             return (401, new { ok = false, error_code = 401, description = "Unauthorized" });
         }
-        string chat = request.QueryString["chat_id"] ?? "";
-        string text = request.QueryString["text"];
+        string chat = (string)request.Query["chat_id"] ?? "";
+        string text = (string)request.Query["text"];
         if (!Regex.IsMatch(chat, @"^-?\d+$") || string.IsNullOrEmpty(text))
         {
             return (400, new { ok = false, error_code = 400, description = "Bad Request: chat not found or text is empty" });

@@ -4,14 +4,41 @@
 // what it accepted into the outbox folder given as the one argument.
 //
 //   dotnet run --project stubs -- <outbox>
+using System.Net;
+using System.Net.Sockets;
 using ObdaRio.Stubs;
 
 string outbox = Path.GetFullPath(args.Length > 0 ? args[0] : "outbox");
 Directory.CreateDirectory(outbox);
 Outbox box = new Outbox(outbox);
 
-Task smtp = SmtpStandIn.RunAsync(box, 2525);
-Task sql = SqlServerStandIn.RunAsync(Path.Combine(AppContext.BaseDirectory, "settings.sql"), 14330);
-Task http = HttpStandIn.RunAsync(box, 5080);
+Task[] servers =
+{
+    SmtpStandIn.RunAsync(box, 2525),
+    SqlServerStandIn.RunAsync(Path.Combine(AppContext.BaseDirectory, "settings.sql"), 14330),
+    HttpStandIn.RunAsync(box, 5080),
+};
+// Ready once each port takes connections; a server that fails to start ends the program.
+foreach (int port in new[] { 2525, 14330, 5080 })
+{
+    while (true)
+    {
+        Task failed = servers.FirstOrDefault(server => server.IsCompleted);
+        if (failed != null)
+        {
+            await failed;
+        }
+        try
+        {
+            using TcpClient probe = new TcpClient();
+            await probe.ConnectAsync(IPAddress.Loopback, port);
+            break;
+        }
+        catch (SocketException)
+        {
+            await Task.Delay(50);
+        }
+    }
+}
 Console.WriteLine("Stand-ins listening on 127.0.0.1: SMTP 2525, SQL Server 14330, HTTP 5080; outbox " + outbox);
-await Task.WhenAny(smtp, sql, http).Unwrap();
+await Task.WhenAny(servers).Unwrap();
