@@ -547,12 +547,14 @@ namespace ObdaRio
                 {
                     String query = "select Id,Name from settings";
                     DataTable dtb = new DataTable();
-                    SqlConnection conx = new SqlConnection(Server);
-                    SqlDataAdapter da = new SqlDataAdapter();
-                    SqlCommand cmd = new SqlCommand(query, conx);
-                    conx.Open();
-                    da.SelectCommand = cmd;
-                    da.Fill(dtb);
+                    using (SqlConnection conx = new SqlConnection(Server))
+                    {
+                        SqlDataAdapter da = new SqlDataAdapter();
+                        SqlCommand cmd = new SqlCommand(query, conx);
+                        conx.Open();
+                        da.SelectCommand = cmd;
+                        da.Fill(dtb);
+                    }
                     Records = dtb.Rows.Count;
                     for (int row = 0; row < Records; row++)
                     {
@@ -620,20 +622,26 @@ namespace ObdaRio
                 //CC
                 if (!string.IsNullOrEmpty(objPendingMail.MailCC))
                 {
-                    string[] messagesTo = objPendingMail.MailCC.Split(',');
+                    string[] messagesTo = objPendingMail.MailCC.Replace(";", ",").Split(',');
                     foreach (string Email in messagesTo)
                     {
-                        message.CC.Add(new MailAddress(Email.Trim()));
+                        if (!String.IsNullOrWhiteSpace(Email))
+                        {
+                            message.CC.Add(new MailAddress(Email.Trim()));
+                        }
                     }
                 }
 
                 //BCC
                 if (!string.IsNullOrEmpty(objPendingMail.MailBCC))
                 {
-                    string[] messagesTo = objPendingMail.MailBCC.Split(',');
+                    string[] messagesTo = objPendingMail.MailBCC.Replace(";", ",").Split(',');
                     foreach (string Email in messagesTo)
                     {
-                        message.Bcc.Add(new MailAddress(Email.Trim()));
+                        if (!String.IsNullOrWhiteSpace(Email))
+                        {
+                            message.Bcc.Add(new MailAddress(Email.Trim()));
+                        }
                     }
                 }
 
@@ -731,7 +739,11 @@ namespace ObdaRio
                 }
 
                 err.ErrorLog("Before Send");
-                smtp.Send(message);
+                using (message)
+                using (smtp)
+                {
+                    smtp.Send(message);
+                }
                 result = true;
 
                 err.ErrorLog("Info:- END SenMail Method");
@@ -752,7 +764,7 @@ namespace ObdaRio
                 err.ErrorAlertLog("(SenMail)Failure sending To mail ID :" + objPendingMail.MailTo);
                 err.ErrorAlertLog("(SenMail)Failure sending CC mail ID :" + objPendingMail.MailCC);
                 err.ErrorAlertLog("(SenMail)Failure sending mail Body :" + objPendingMail.MailBody);
-                result = true;
+                result = false;
             }
             return result;
         } // end SenMail
@@ -931,7 +943,7 @@ namespace ObdaRio
                         String date = DateTime.Now.ToString("dd-MM-yyyy-HHmmss");
                         String zipPath = @dirs[i] + "\\" + date + ".zip";
                         String path = @dirs[i];
-                        if (Directory.GetFiles(path, "*.xml").Length >= 1)
+                        if (Directory.GetFiles(path, "*.xml").Any(file => new FileInfo(file).CreationTime.AddDays(0) <= DateTime.Today))
                         {
                             using (ZipArchive zip = ZipFile.Open(zipPath, ZipArchiveMode.Create))
                             {
@@ -1058,6 +1070,7 @@ namespace ObdaRio
             catch (Exception ex)
             {
                 err.ErrorLog("Exception validateNumber :" + ex.ToString());
+                throw;
             }
             return flag;
         }
@@ -1245,6 +1258,7 @@ namespace ObdaRio
                     {
                         err.ErrorLog("Info - Fetching Data From SMS XML");
                         flagSend = false;
+                        bool allSent = true;
                         PendingSMS objPendingSMS = new PendingSMS();
                         objPendingSMS.ID = objPendingSMSs[i].ID;
                         objPendingSMS.Message = objPendingSMSs[i].Message;
@@ -1266,11 +1280,12 @@ namespace ObdaRio
                                     if (!String.IsNullOrEmpty(Mb))
                                     {
                                         flagSend = SendSMS(Mb, objPendingSMS.TemplateId, objPendingSMS.Message, SMSSetting);
+                                        allSent = allSent && flagSend;
                                     }
                                 }
                             }   
                         }
-                        if (flagSend)
+                        if (flagSend && allSent)
                         {
                             err.ErrorLog("Info:- SMS Flag is True");
                             LXml.deleteSMSXmlNode(objPendingSMS.FilePathName, objPendingSMS);
@@ -1306,7 +1321,7 @@ namespace ObdaRio
                 String url = smsSetting.URL + "?API_Key=" + smsSetting.ApiKey;
                 if (valideMbNo != null && msg != "")
                 {
-                    url = url + "&Message=" + msg;
+                    url = url + "&Message=" + WebUtility.UrlEncode(msg);
                     url = url + "&SenderID=" + smsSetting.SenderID + "&RouteId=" + smsSetting.RouteId;
                     url = url + "&MobileNos=" + valideMbNo;
                     url = url + "&SMSContentType=" + smsSetting.SMSContentType + "&ScheduleDate=" + DateTime.Today.ToString("dd-MMM-yyyy");
@@ -1357,7 +1372,7 @@ namespace ObdaRio
                     IniFile ini = new IniFile(folder + "\\Documents\\UploadPath.ini");
                     string url = ini.IniReadValue("Telegram", "URL");
                     url += Tokenid;
-                    url = url + "/sendMessage?chat_id=" + chatid + "&text=" + msg;
+                    url = url + "/sendMessage?chat_id=" + chatid + "&text=" + WebUtility.UrlEncode(msg);
                     // For SSL Certificate
                     ServicePointManager.Expect100Continue = true;
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
@@ -1402,6 +1417,7 @@ namespace ObdaRio
                     {
                         err.ErrorLog("Info - Fetching Data From Telegram XML");
                         flagSend = false;
+                        bool allSent = true;
                         PenddingTelegram objPendingTeleg = new PenddingTelegram();
                         objPendingTeleg.TelegramID = objPendingTele[i].TelegramID;
                         objPendingTeleg.MESSAGE = objPendingTele[i].MESSAGE;
@@ -1431,6 +1447,7 @@ namespace ObdaRio
                                                 if (!String.IsNullOrEmpty(Token))
                                                 {
                                                     flagSend = SendTelegram(Chat, Token, objPendingTeleg.MESSAGE);
+                                                    allSent = allSent && flagSend;
                                                 }
                                             }
                                         }
@@ -1439,7 +1456,7 @@ namespace ObdaRio
                             }
 
                         }
-                        if (flagSend)
+                        if (flagSend && allSent)
                         {
                             err.ErrorLog("Info:- TELEGRAM Flag is True");
                             LXml.deleteTeleNode(objPendingTeleg.FilePathName, objPendingTeleg);

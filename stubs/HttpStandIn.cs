@@ -2,7 +2,8 @@
 // - the WhatsApp Business API (/v1/users/login, /v1/contacts, /v1/media, /v1/messages) with its one
 //   user; login hands out a fresh token, which every later call must carry;
 // - the sender API (GET /senderapi), which hands out that WhatsApp user and this server's address;
-// - the SMS gateway (GET /sms/send?API_Key=..&Message=..&MobileNos=..), which checks its key;
+// - the SMS gateway (GET /sms/send?API_Key=..&Message=..&MobileNos=..), which checks its key and
+//   the numbers;
 // - the Telegram Bot API (POST /bot<token>/sendMessage?chat_id=..&text=..), which knows one bot;
 // - the mailer API (POST /ObdaRio/MailRuleLog), which takes a rule log as JSON.
 using System.Collections.Concurrent;
@@ -173,6 +174,10 @@ public static class HttpStandIn
         if (string.IsNullOrEmpty(message) || string.IsNullOrEmpty(mobiles))
         {
             return Error(400, "Message and MobileNos are needed");
+        }
+        if (mobiles.Split(',').Any(n => !Regex.IsMatch(n, @"^\d{10,15}$")))
+        {
+            return Error(400, "MobileNos takes 10 to 15 digit numbers");
         }
         string record = string.Join("\n", request.Query.Select(q => q.Key + "=" + q.Value));
         outbox.Save("sms", "sms.txt", Encoding.UTF8.GetBytes(record + "\n"));

@@ -37,8 +37,8 @@ namespace ObdaRio.Tests
         public void MailIsSentWithIniSettingsAndFiledAsSent()
         {
             PendingMail mail = Mail("M1", "first@localhost; second@localhost");
-            mail.MailCC = "copy@localhost";
-            mail.MailBCC = "hidden@localhost";
+            mail.MailCC = "copy@localhost;copy2@localhost,";
+            mail.MailBCC = "hidden@localhost;";
             mail.MailImportance = "High";
             Queue(mail);
 
@@ -48,7 +48,7 @@ namespace ObdaRio.Tests
             Assert.Contains("From: sender@localhost", sent);
             Assert.Contains("first@localhost", sent);
             Assert.Contains("second@localhost", sent);
-            Assert.Contains("Cc: copy@localhost", sent);
+            Assert.Contains("Cc: copy@localhost, copy2@localhost", sent);
             Assert.Contains("Subject: Subject M1", sent);
             Assert.Contains("Body M1", sent);
             Assert.Contains("Priority: urgent", sent);
@@ -60,14 +60,17 @@ namespace ObdaRio.Tests
         [Fact]
         public void MailIsSentWithSmtpSettingsFromTheDatabase()
         {
-            ServiceFolder.SetIni("UploadPath.ini", "ConnectionString", "Server=127.0.0.1,14330;Database=ObdaRio;User Id=obdario;Password=obdario-sql;");
+            // One pooled connection at most: each mail's settings query must give it back.
+            ServiceFolder.SetIni("UploadPath.ini", "ConnectionString", "Server=127.0.0.1,14330;Database=ObdaRio;User Id=obdario;Password=obdario-sql;Max Pool Size=1;Connect Timeout=3;");
             ServiceFolder.SetIni("UploadPath.ini", "smtpport", "1");
             ServiceFolder.SetIni("UploadPath.ini", "emailpwd", "wrong");
-            Queue(Mail("M1", "first@localhost"));
+            Queue(Mail("M1", "first@localhost"), Mail("M2", "first@localhost"));
 
             new ObdaRioService().callingService();
 
-            Assert.Contains("Subject: Subject M1", standIns.Accepted("mail").Single());
+            string[] sent = standIns.Accepted("mail");
+            Assert.Equal(2, sent.Length);
+            Assert.Contains("Subject: Subject M1", sent[0]);
             Assert.Empty(queues.ReadToPendingXml());
         }
 
@@ -83,16 +86,19 @@ namespace ObdaRio.Tests
             Assert.Empty(standIns.Accepted("mail"));
             Assert.Contains("(SenMail)Failure sending To mail ID :first@localhost",
                 ServiceFolder.Read(Path.Combine("Log", "ObdaRioErrorAlertLogFile_" + System.DateTime.Now.ToString("yyyyMMdd") + ".txt")));
-            PendingMail alert = queues.ReadToPendingXml().Single();
+            Assert.DoesNotContain("<ID>M1</ID>", ServiceFolder.Read("MailSent.xml"));
+            Assert.Contains(queues.ReadToPendingXml(), mail => mail.ID == "M1");
+            PendingMail alert = queues.ReadToPendingXml().Single(mail => mail.ID != "M1");
             Assert.Equal("obdario@localhost", alert.MailTo);
             Assert.EndsWith("PendingMail_ErrorAlert.xml", alert.FilePathName);
 
             ServiceFolder.SetIni("UploadPath.ini", "emailpwd", "obdario-smtp");
             service.callingService();
 
-            string sent = standIns.Accepted("mail").Single();
-            Assert.Contains("Subject: ObdaRio Mail Sending Errors", sent);
-            Assert.Contains("ObdaRioErrorAlertLogFile_", sent);
+            string[] sent = standIns.Accepted("mail");
+            Assert.Equal(2, sent.Length);
+            string alertSent = sent.Single(mail => mail.Contains("Subject: ObdaRio Mail Sending Errors"));
+            Assert.Contains("ObdaRioErrorAlertLogFile_", alertSent);
             Assert.Empty(queues.ReadToPendingXml());
         }
 

@@ -22,13 +22,13 @@ namespace ObdaRio.Tests
         private static string QueueSms(string mobiles)
         {
             return ServiceFolder.Write(Path.Combine("PendingSMS", "Reminders.xml"),
-                "<Messages><PendingSMS><ID>1</ID><Message>See you tomorrow</Message><Mobile>" + mobiles + "</Mobile><TemplateId>1007</TemplateId></PendingSMS></Messages>");
+                "<Messages><PendingSMS><ID>1</ID><Message>See you at 5 &amp; bring 2+2</Message><Mobile>" + mobiles + "</Mobile><TemplateId>1007</TemplateId></PendingSMS></Messages>");
         }
 
         private static string QueueTelegram(string chats, string token)
         {
             return ServiceFolder.Write(Path.Combine("PendingTelegram", "Alerts.xml"),
-                "<Messages><PenddingTelegram><TelegramID>1</TelegramID><MESSAGE>Back up</MESSAGE><CHATID>" + chats + "</CHATID><TOKENID>" + token + "</TOKENID></PenddingTelegram></Messages>");
+                "<Messages><PenddingTelegram><TelegramID>1</TelegramID><MESSAGE>Back up &amp; running 2+2</MESSAGE><CHATID>" + chats + "</CHATID><TOKENID>" + token + "</TOKENID></PenddingTelegram></Messages>");
         }
 
         [Fact]
@@ -43,7 +43,7 @@ namespace ObdaRio.Tests
             Assert.Equal(2, accepted.Length);
             Assert.Contains("MobileNos=919800000001", accepted[0]);
             Assert.Contains("MobileNos=919800000002", accepted[1]);
-            Assert.Contains("Message=See you tomorrow", accepted[1]);
+            Assert.Contains("Message=See you at 5 & bring 2+2", accepted[1]);
             Assert.Contains("DLTTemplateId=1007", accepted[1]);
             Assert.False(File.Exists(queued));
             Assert.Contains("<Flag>TRUE</Flag>", ServiceFolder.Read("SMSSent.xml"));
@@ -51,15 +51,14 @@ namespace ObdaRio.Tests
         }
 
         [Fact]
-        public void FailedSmsStaysQueuedAsPending()
+        public void SmsFailedForOneNumberStaysQueuedAsPending()
         {
             ServiceFolder.SetIni("UploadPath.ini", "emailsmsstatus", "SMS");
-            ServiceFolder.SetIni("UploadPath.ini", "API_Key", "wrong");
-            QueueSms("919800000001");
+            QueueSms("12AB,919800000001");
 
             new ObdaRioService().callingService();
 
-            Assert.Empty(standIns.Accepted("sms"));
+            Assert.Contains("MobileNos=919800000001", standIns.Accepted("sms").Single());
             Assert.Equal("TRUE", queues.ReadToPendingSMS().Single().PendingFlag);
             Assert.Equal("", ServiceFolder.Read("SMSSent.xml"));
         }
@@ -75,7 +74,7 @@ namespace ObdaRio.Tests
             string[] accepted = standIns.Accepted("telegram");
             Assert.Equal(2, accepted.Length);
             Assert.Contains("\"id\":1001", accepted[0]);
-            Assert.Contains("\"text\":\"Back up\"", accepted[1]);
+            Assert.Contains("\"text\":\"Back up & running 2+2\"", accepted[1]);
             Assert.False(File.Exists(queued));
             string filed = ServiceFolder.Read(Path.Combine("PendingTelegram", "Sent", "TelegramSent.xml"));
             Assert.Contains("<FLAG>TRUE</FLAG>", filed);
@@ -83,14 +82,14 @@ namespace ObdaRio.Tests
         }
 
         [Fact]
-        public void FailedTelegramIsCopiedToNotSent()
+        public void TelegramFailedForOneBotIsCopiedToNotSent()
         {
             ServiceFolder.SetIni("UploadPath.ini", "emailsmsstatus", "TELEGRAM");
-            QueueTelegram("1001", "9999:unknown-bot");
+            QueueTelegram("1001", "9999:unknown-bot,4242:obdario-bot");
 
             new ObdaRioService().callingService();
 
-            Assert.Empty(standIns.Accepted("telegram"));
+            Assert.Single(standIns.Accepted("telegram"));
             Assert.Contains("<PENDINGFLAG>TRUE</PENDINGFLAG>", ServiceFolder.Read(Path.Combine("PendingTelegram", "NotSent", "TelegramNotSent.xml")));
             Assert.Equal("1", queues.ReadToPendingTelegram().Single().TelegramID);
         }

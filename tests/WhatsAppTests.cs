@@ -97,6 +97,14 @@ namespace ObdaRio.Tests
 
             Assert.Contains("<ID>2</ID>", Filed(sent));
             Assert.Contains("Reading WHATSAPP Details INI Based, Error in API Call", ServiceFolder.Log());
+
+            // Refused credentials: the numbers can't be checked, so the message stays queued.
+            ServiceFolder.SetIni("WhatsAppData.ini", "password", "wrong");
+            string queued = Queue(Message("3", "919800000001", "text", ""));
+
+            new ObdaRioService().callingService();
+
+            Assert.Contains("<ID>3</ID>", File.ReadAllText(queued));
         }
 
         [Fact]
