@@ -369,7 +369,7 @@ namespace ObdaRio
                 List<PendingMail> objPendingMails = LXml.ReadToPendingXml();
                 if (objPendingMails.Count > 0)
                 {
-                    err.ErrorLog("Info:- Count " + objPendingMails.Count + "");
+                    err.ErrorLog("Info:- Count " + objPendingMails.Count);
                     for (int i = 0; i < objPendingMails.Count; i++)
                     {
                         err.ErrorLog("Info - Fetching Data From MAIL XML");
@@ -408,7 +408,7 @@ namespace ObdaRio
                             if (isDORTARENMail && DORTARENMailRuleID.Length > 0)
                             {
                                 Mailerapi = Mailerapi + "ObdaRio/MailRuleLog";
-                                var ruleLog = new { MailRuleID = DORTARENMailRuleID[1].ToString(), RefDateTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss:000") };
+                                var ruleLog = new { MailRuleID = DORTARENMailRuleID[1], RefDateTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss:000") };
                                 var postArgs = JsonConvert.SerializeObject(ruleLog);
                                 HttpWebRequest httpWebRequestV1 = (HttpWebRequest)WebRequest.Create(Mailerapi);
                                 httpWebRequestV1.Referer = Mailerapi;
@@ -791,12 +791,12 @@ namespace ObdaRio
                 objPendingMail.MailCC = "";
                 objPendingMail.MailBCC = "";
                 err.ErrorLog("WriteToPendingXML ErrorAlert MailAttachmentsPath = " + basefolder + "\\Documents");
-                if (!string.IsNullOrEmpty((basefolder + "\\Documents\\Log\\ObdaRioErrorAlertLogFile_" + DateTime.Now.ToString("yyyyMMdd") + ".txt")))
+                if (!string.IsNullOrEmpty(basefolder + "\\Documents\\Log\\ObdaRioErrorAlertLogFile_" + DateTime.Now.ToString("yyyyMMdd") + ".txt"))
                 {
                     objPendingMail.MailBodyFormat = "HTML";
                     objPendingMail.MailImportance = "NORMAL";
                     objPendingMail.MailAs = "Attachment";
-                    objPendingMail.MailAttachmentsPath = (basefolder + "\\Documents\\Log\\ObdaRioErrorAlertLogFile_" + DateTime.Now.ToString("yyyyMMdd") + ".txt");
+                    objPendingMail.MailAttachmentsPath = basefolder + "\\Documents\\Log\\ObdaRioErrorAlertLogFile_" + DateTime.Now.ToString("yyyyMMdd") + ".txt";
                 }
                 else
                 {
@@ -810,7 +810,7 @@ namespace ObdaRio
                 objPendingMail.SentOn = "";
                 objPendingMail.ZipAttachement = "";
                 Boolean status = LXml.insertXmlNode("PendingMail\\PendingMail_ErrorAlert", objPendingMail);
-                if (status == true)
+                if (status)
                 {
                     err.ErrorLog("WriteToPendingXML ErrorAlertEntry Added Successfully");
                 }
@@ -848,7 +848,7 @@ namespace ObdaRio
                 List<PendingWHATSAPP> objPendingWhatsappLists = LXml.ReadToPendingWHATSAPP();
                 if (objPendingWhatsappLists.Count > 0)
                 {
-                    err.ErrorLog("Info:- WHATSAPP Message Count : " + objPendingWhatsappLists.Count + "");
+                    err.ErrorLog("Info:- WHATSAPP Message Count : " + objPendingWhatsappLists.Count);
                     for (int i = 0; i < objPendingWhatsappLists.Count; i++)
                     {
                         err.ErrorLog("Info - Fetching Data From WHATSAPP XML");
@@ -941,22 +941,21 @@ namespace ObdaRio
                     if (Directory.GetFiles(dirs[i], "*.xml").Length >= 1)
                     {
                         String date = DateTime.Now.ToString("dd-MM-yyyy-HHmmss");
-                        String zipPath = @dirs[i] + "\\" + date + ".zip";
-                        String path = @dirs[i];
-                        if (Directory.GetFiles(path, "*.xml").Any(file => new FileInfo(file).CreationTime.AddDays(0) <= DateTime.Today))
+                        String zipPath = dirs[i] + "\\" + date + ".zip";
+                        String path = dirs[i];
+                        if (Directory.GetFiles(path, "*.xml").Any(file => new FileInfo(file).CreationTime <= DateTime.Today))
                         {
                             using (ZipArchive zip = ZipFile.Open(zipPath, ZipArchiveMode.Create))
                             {
                                 foreach (String file in Directory.EnumerateFiles(path, "*.xml"))
                                 {
                                     FileInfo fi = new FileInfo(file);
-                                    if (fi.CreationTime.AddDays(0) <= DateTime.Today)
+                                    if (fi.CreationTime <= DateTime.Today)
                                     {
                                         zip.CreateEntryFromFile(file, Path.GetFileName(file));
                                         fi.Delete();
                                     }
                                 }
-                                zip.Dispose();
                             }
                         }
                     }
@@ -1030,7 +1029,7 @@ namespace ObdaRio
                         {
                             String jsonText = "";
                             // Create your some json.
-                            jsonText = "{\"contacts\": [\"+" + objPendingWhatsapp.Mobile.ToString() + "\"]}";
+                            jsonText = "{\"contacts\": [\"+" + objPendingWhatsapp.Mobile + "\"]}";
                             JObject jsonDataV1 = JObject.Parse(jsonText);
                             // Serialize & Write
                             streamWriter.Write(jsonDataV1);
@@ -1114,7 +1113,7 @@ namespace ObdaRio
                             JObject jArr = JObject.Parse(result);
                             objPendingWhatsapp.MediaId = jArr.First.First.First.First.First.ToString();
                             flag = true;
-                            err.ErrorLog("Success :- Media File Uploaded : " + objPendingWhatsapp.MediaId + ", For Type : " + objPendingWhatsapp.Type + "");
+                            err.ErrorLog("Success :- Media File Uploaded : " + objPendingWhatsapp.MediaId + ", For Type : " + objPendingWhatsapp.Type);
                         }
                     }
                 }
@@ -1150,11 +1149,11 @@ namespace ObdaRio
                         // Create your some json.
                         if (objPendingWhatsapp.Parameter != null)
                         {
-                            jsonText = "{\"to\": \"" + objPendingWhatsapp.Mobile.ToString() + "\",\"type\":\"template\",\"template\":{\"namespace\": \"" + whatsAppUser.Namespace + "\",\"name\": \"" + objPendingWhatsapp.Template.ToString() + "\",\"language\":{\"policy\": \"deterministic\",\"code\": \"en_GB\" },\"components\": [{\"type\": \"body\",\"parameters\": " + objPendingWhatsapp.Parameter.ToString() + "}]}}";
+                            jsonText = "{\"to\": \"" + objPendingWhatsapp.Mobile + "\",\"type\":\"template\",\"template\":{\"namespace\": \"" + whatsAppUser.Namespace + "\",\"name\": \"" + objPendingWhatsapp.Template.ToString() + "\",\"language\":{\"policy\": \"deterministic\",\"code\": \"en_GB\" },\"components\": [{\"type\": \"body\",\"parameters\": " + objPendingWhatsapp.Parameter + "}]}}";
                         }
                         else
                         {
-                            jsonText = "{\"to\": \"" + objPendingWhatsapp.Mobile.ToString() + "\",\"type\":\"template\",\"template\":{\"namespace\": \"" + whatsAppUser.Namespace + "\",\"name\": \"" + objPendingWhatsapp.Template.ToString() + "\",\"language\":{\"policy\": \"deterministic\",\"code\": \"en\" },\"components\": [{\"type\": \"header\",\"parameters\":[{ \"type\": \"" + objPendingWhatsapp.Type + "\", \"" + objPendingWhatsapp.Type + "\": { \"id\": \"" + objPendingWhatsapp.MediaId + "\", \"filename\": \"" + objPendingWhatsapp.FileName + "\" } }]}]}}";
+                            jsonText = "{\"to\": \"" + objPendingWhatsapp.Mobile + "\",\"type\":\"template\",\"template\":{\"namespace\": \"" + whatsAppUser.Namespace + "\",\"name\": \"" + objPendingWhatsapp.Template.ToString() + "\",\"language\":{\"policy\": \"deterministic\",\"code\": \"en\" },\"components\": [{\"type\": \"header\",\"parameters\":[{ \"type\": \"" + objPendingWhatsapp.Type + "\", \"" + objPendingWhatsapp.Type + "\": { \"id\": \"" + objPendingWhatsapp.MediaId + "\", \"filename\": \"" + objPendingWhatsapp.FileName + "\" } }]}]}}";
                         }
                         JObject jsonData = JObject.Parse(jsonText);
                         // Serialize & Write
@@ -1204,11 +1203,11 @@ namespace ObdaRio
                         // Create your some json.
                         if (objPendingWhatsapp.Parameter != null)
                         {
-                            jsonText = "{\"to\": \"" + objPendingWhatsapp.Mobile.ToString() + "\",\"type\":\"template\",\"template\":{\"namespace\": \"" + whatsAppUser.Namespace + "\",\"name\": \"" + objPendingWhatsapp.Template.ToString() + "\",\"language\":{\"policy\": \"deterministic\",\"code\": \"en\" },\"components\": [{\"type\": \"body\",\"parameters\": " + objPendingWhatsapp.Parameter.ToString() + "}]}}";
+                            jsonText = "{\"to\": \"" + objPendingWhatsapp.Mobile + "\",\"type\":\"template\",\"template\":{\"namespace\": \"" + whatsAppUser.Namespace + "\",\"name\": \"" + objPendingWhatsapp.Template.ToString() + "\",\"language\":{\"policy\": \"deterministic\",\"code\": \"en\" },\"components\": [{\"type\": \"body\",\"parameters\": " + objPendingWhatsapp.Parameter + "}]}}";
                         }
                         else
                         {
-                            jsonText = "{\"to\": \"" + objPendingWhatsapp.Mobile.ToString() + "\",\"type\":\"template\",\"template\":{\"namespace\": \"" + whatsAppUser.Namespace + "\",\"name\": \"" + objPendingWhatsapp.Template.ToString() + "\",\"language\":{\"policy\": \"deterministic\",\"code\": \"en\" }}}";
+                            jsonText = "{\"to\": \"" + objPendingWhatsapp.Mobile + "\",\"type\":\"template\",\"template\":{\"namespace\": \"" + whatsAppUser.Namespace + "\",\"name\": \"" + objPendingWhatsapp.Template.ToString() + "\",\"language\":{\"policy\": \"deterministic\",\"code\": \"en\" }}}";
                         }
                         JObject jsonData = JObject.Parse(jsonText);
                         // Serialize & Write
@@ -1412,7 +1411,7 @@ namespace ObdaRio
                 List<PenddingTelegram> objPendingTele = LXml.ReadToPendingTelegram();
                 if (objPendingTele.Count > 0)
                 {
-                    err.ErrorLog("Info:- Telegram Count " + objPendingTele.Count + "");
+                    err.ErrorLog("Info:- Telegram Count " + objPendingTele.Count);
                     for (int i = 0; i < objPendingTele.Count; i++)
                     {
                         err.ErrorLog("Info - Fetching Data From Telegram XML");
