@@ -52,9 +52,6 @@ namespace ObdaRio
         private void timer_Elapsed(object sender, ElapsedEventArgs e)
         {
             err.ErrorLog("Info - Check time Elapsed");
-            DateTime startTime = DateTime.Today;
-            startTime = startTime.AddHours(9);
-            DateTime endTime = startTime.AddMinutes(48);
 
             if (DateTime.Now >= _lastRun)
             {
@@ -308,7 +305,6 @@ namespace ObdaRio
             private string _routeid;
             private string _smscontenttype;
             private string _peid;
-            private string _dlttemplateid;
 
             public string URL
             {
@@ -337,7 +333,6 @@ namespace ObdaRio
 
             public SMSSetting()
             {
-                WriteToLog err = new WriteToLog();
                 string folder = "";
                 string exePath = System.Reflection.Assembly.GetExecutingAssembly().Location;
                 folder = Path.GetDirectoryName(exePath) + "\\Documents\\UploadPath.ini";
@@ -429,7 +424,7 @@ namespace ObdaRio
                                     using (Stream dataStream = httpResponse.GetResponseStream() ?? Stream.Null)
                                     using (StreamReader streamReader = new StreamReader(dataStream))
                                     {
-                                        string result = streamReader.ReadToEnd();
+                                        streamReader.ReadToEnd();
                                     }
                                 }
                                 catch (WebException webEx)
@@ -507,7 +502,6 @@ namespace ObdaRio
             {
                 err.ErrorLog("Info:- Start SenMail Method");
                 String Server;
-                String port;
                 String Username = "";
                 String Password = "";
                 String hostname = "";
@@ -774,14 +768,12 @@ namespace ObdaRio
             try
             {
                 err.ErrorLog("WriteToPendingXML ErrorAlert Start");
-                string Server;
                 string Username = "";
                 string exepath = "";
                 string basefolder = "";
                 exepath = System.Reflection.Assembly.GetExecutingAssembly().Location;
                 basefolder = Path.GetDirectoryName(exepath);
                 IniFile ini = new IniFile(basefolder + "\\Documents\\UploadPath.ini");
-                Server = ini.IniReadValue("Info", "ConnectionString");
                 Username = ini.IniReadValue("Info", "emailid");
                 PendingMail objPendingMail = new PendingMail();
                 objPendingMail.ID = "1";
@@ -868,7 +860,6 @@ namespace ObdaRio
                         if (!String.IsNullOrEmpty(objPendingWhatsapp.Mobile))
                         {
                             {
-                                isvalidmb = false;
                                 isvalidmb = validateNumber(objPendingWhatsapp, whatsAppUser);
                                 if (isvalidmb)
                                 {
@@ -1024,7 +1015,6 @@ namespace ObdaRio
                         httpWebRequest.Method = "POST";
                         httpWebRequest.ContentType = "application/json";
                         httpWebRequest.Headers.Add("Authorization", "Bearer " + whatsAppUser.AuthToken);
-                        var result = new JObject();
                         using (var streamWriter = new StreamWriter(httpWebRequest.GetRequestStream()))
                         {
                             String jsonText = "";
@@ -1142,7 +1132,6 @@ namespace ObdaRio
                     httpWebRequest.Method = "POST";
                     httpWebRequest.ContentType = "application/json";
                     httpWebRequest.Headers.Add("Authorization", "Bearer " + whatsAppUser.AuthToken);
-                    var result = new JObject();
                     using (var streamWriter = new StreamWriter(httpWebRequest.GetRequestStream()))
                     {
                         String jsonText = "";
@@ -1196,7 +1185,6 @@ namespace ObdaRio
                     httpWebRequest.Method = "POST";
                     httpWebRequest.ContentType = "application/json";
                     httpWebRequest.Headers.Add("Authorization", "Bearer " + whatsAppUser.AuthToken);
-                    var result = new JObject();
                     using (var streamWriter = new StreamWriter(httpWebRequest.GetRequestStream()))
                     {
                         String jsonText = "";
@@ -1300,9 +1288,6 @@ namespace ObdaRio
                         }
                     }
                 }
-                else
-                {
-                }
                 err.ErrorLog("Info:- End Executing SMS Method");
             }
             catch (Exception ex)
@@ -1333,7 +1318,6 @@ namespace ObdaRio
                         string result = streamReader.ReadToEnd();
                         if (!String.IsNullOrEmpty(result))
                         {
-                            String DateSend = DateTime.Now.ToString("dd-MM-yyyy hh:mm:ss tt");
                             flag = true;
                         }
                     }
@@ -1383,7 +1367,6 @@ namespace ObdaRio
                         string result = streamReader.ReadToEnd();
                         if (result.Contains("true"))
                         {
-                            String DateSend = DateTime.Now.ToString("dd-MM-yyyy hh:mm:ss tt");
                             flag = true;
                         }
                     }
@@ -1471,9 +1454,6 @@ namespace ObdaRio
                         }
                     }
                 }
-                else
-                {
-                }
                 err.ErrorLog("Info:- End Executing TELEGRAM Method");
             }
             catch (Exception ex)
@@ -1489,7 +1469,6 @@ namespace ObdaRio
             try
             {
                 String emailsmsstatus;
-                string Server;
                 string exepath = "";
                 string basefolder = "";
                 exepath = System.Reflection.Assembly.GetExecutingAssembly().Location;
