@@ -859,23 +859,21 @@ namespace ObdaRio
 
                         if (!String.IsNullOrEmpty(objPendingWhatsapp.Mobile))
                         {
+                            isvalidmb = validateNumber(objPendingWhatsapp, whatsAppUser);
+                            if (isvalidmb)
                             {
-                                isvalidmb = validateNumber(objPendingWhatsapp, whatsAppUser);
-                                if (isvalidmb)
+                                // send message
+                                if (objPendingWhatsapp.Type.ToLower() != "text")
                                 {
-                                    // send message
-                                    if (objPendingWhatsapp.Type.ToLower() != "text")
+                                    isUploadFlag = uploadMedia(objPendingWhatsapp, whatsAppUser);
+                                    if (isUploadFlag)
                                     {
-                                        isUploadFlag = uploadMedia(objPendingWhatsapp, whatsAppUser);
-                                        if (isUploadFlag)
-                                        {
-                                            flagSend = SendWhatsAppMsgMedia(objPendingWhatsapp, whatsAppUser);
-                                        }
+                                        flagSend = SendWhatsAppMsgMedia(objPendingWhatsapp, whatsAppUser);
                                     }
-                                    else
-                                    {
-                                        flagSend = SendWhatsAppMsgText(objPendingWhatsapp, whatsAppUser);
-                                    }
+                                }
+                                else
+                                {
+                                    flagSend = SendWhatsAppMsgText(objPendingWhatsapp, whatsAppUser);
                                 }
                             }
                         }
@@ -1261,16 +1259,14 @@ namespace ObdaRio
                         if (!String.IsNullOrEmpty(objPendingSMS.Mobile))
                         {
                             string[] Mobiles = objPendingSMS.Mobile.Split(',');
-                            { 
-                                foreach (string Mb in Mobiles)
+                            foreach (string Mb in Mobiles)
+                            {
+                                if (!String.IsNullOrEmpty(Mb))
                                 {
-                                    if (!String.IsNullOrEmpty(Mb))
-                                    {
-                                        flagSend = SendSMS(Mb, objPendingSMS.TemplateId, objPendingSMS.Message, SMSSetting);
-                                        allSent = allSent && flagSend;
-                                    }
+                                    flagSend = SendSMS(Mb, objPendingSMS.TemplateId, objPendingSMS.Message, SMSSetting);
+                                    allSent = allSent && flagSend;
                                 }
-                            }   
+                            }
                         }
                         if (flagSend && allSent)
                         {
@@ -1418,20 +1414,16 @@ namespace ObdaRio
                         {
                             string[] CHATIDS = objPendingTeleg.CHATID.Split(',');
                             string[] TOKENIDS = objPendingTeleg.TOKENID.Split(',');
+                            foreach (string Chat in CHATIDS)
                             {
-                                foreach (string Chat in CHATIDS)
+                                if (!String.IsNullOrEmpty(Chat))
                                 {
-                                    if (!String.IsNullOrEmpty(Chat))
+                                    foreach (string Token in TOKENIDS)
                                     {
+                                        if (!String.IsNullOrEmpty(Token))
                                         {
-                                            foreach (string Token in TOKENIDS)
-                                            {
-                                                if (!String.IsNullOrEmpty(Token))
-                                                {
-                                                    flagSend = SendTelegram(Chat, Token, objPendingTeleg.MESSAGE);
-                                                    allSent = allSent && flagSend;
-                                                }
-                                            }
+                                            flagSend = SendTelegram(Chat, Token, objPendingTeleg.MESSAGE);
+                                            allSent = allSent && flagSend;
                                         }
                                     }
                                 }
