@@ -405,22 +405,22 @@ namespace ObdaRio
                                 Mailerapi = Mailerapi + "ObdaRio/MailRuleLog";
                                 var ruleLog = new { MailRuleID = DORTARENMailRuleID[1], RefDateTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss:000") };
                                 var postArgs = JsonConvert.SerializeObject(ruleLog);
-                                HttpWebRequest httpWebRequestV1 = (HttpWebRequest)WebRequest.Create(Mailerapi);
-                                httpWebRequestV1.Referer = Mailerapi;
-                                httpWebRequestV1.ContentType = "application/json";
-                                httpWebRequestV1.Method = "POST";
-                                httpWebRequestV1.KeepAlive = true;
-                                httpWebRequestV1.ContentLength = postArgs.Length;
+                                HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(Mailerapi);
+                                httpWebRequest.Referer = Mailerapi;
+                                httpWebRequest.ContentType = "application/json";
+                                httpWebRequest.Method = "POST";
+                                httpWebRequest.KeepAlive = true;
+                                httpWebRequest.ContentLength = postArgs.Length;
                                 if (!String.IsNullOrEmpty(postArgs))
                                 {
-                                    using (var streamWriter = new StreamWriter(httpWebRequestV1.GetRequestStream(), Encoding.ASCII))
+                                    using (var streamWriter = new StreamWriter(httpWebRequest.GetRequestStream(), Encoding.ASCII))
                                     {
                                         streamWriter.Write(postArgs);
                                     }
                                 }
                                 try
                                 {
-                                    var httpResponse = httpWebRequestV1.GetResponse();
+                                    var httpResponse = httpWebRequest.GetResponse();
                                     using (Stream dataStream = httpResponse.GetResponseStream() ?? Stream.Null)
                                     using (StreamReader streamReader = new StreamReader(dataStream))
                                     {
@@ -443,19 +443,18 @@ namespace ObdaRio
                             }
                         }
                     }
-                    string exePath1 = System.Reflection.Assembly.GetExecutingAssembly().Location;
-                    string folder1 = Path.GetDirectoryName(exePath1);
-                    folder1 = folder1 + "\\Documents\\PendingMailRaw\\";
+                    string exePath = System.Reflection.Assembly.GetExecutingAssembly().Location;
+                    string rawFolder = Path.GetDirectoryName(exePath);
+                    rawFolder = rawFolder + "\\Documents\\PendingMailRaw\\";
 
-                    string exePath2 = System.Reflection.Assembly.GetExecutingAssembly().Location;
-                    string folder2 = Path.GetDirectoryName(exePath2);
-                    folder2 = folder2 + "\\Documents\\PendingMail\\";
+                    string pendingFolder = Path.GetDirectoryName(exePath);
+                    pendingFolder = pendingFolder + "\\Documents\\PendingMail\\";
 
                     err.ErrorLog("Info:- Start Moving PendingMailRaw files to PendingMail Folder ");
 
-                    if (Directory.Exists(folder1))
+                    if (Directory.Exists(rawFolder))
                     {
-                        DirectoryInfo dirInfo = new DirectoryInfo(folder1);
+                        DirectoryInfo dirInfo = new DirectoryInfo(rawFolder);
                         FileInfo[] files = dirInfo.GetFiles("*.xml");
                         if (files != null)
                         {
@@ -466,8 +465,8 @@ namespace ObdaRio
                                     // move files to other directory
                                     string sdestinationfile = Path.GetFileNameWithoutExtension(sfile.Name);
                                     sdestinationfile = sdestinationfile + "_" + DateTime.Now.ToString("mmssfff") + ".xml";
-                                    System.IO.File.Copy(folder1 + sfile.Name, folder2 + "\\" + sdestinationfile, true);
-                                    System.IO.File.Delete(folder1 + sfile.Name);
+                                    File.Copy(rawFolder + sfile.Name, pendingFolder + "\\" + sdestinationfile, true);
+                                    File.Delete(rawFolder + sfile.Name);
                                 }
                                 catch (Exception ex)
                                 {
@@ -1018,9 +1017,9 @@ namespace ObdaRio
                             String jsonText = "";
                             // Create your some json.
                             jsonText = "{\"contacts\": [\"+" + objPendingWhatsapp.Mobile + "\"]}";
-                            JObject jsonDataV1 = JObject.Parse(jsonText);
+                            JObject jsonData = JObject.Parse(jsonText);
                             // Serialize & Write
-                            streamWriter.Write(jsonDataV1);
+                            streamWriter.Write(jsonData);
                         }
                         using (WebResponse response = httpWebRequest.GetResponse())
                         {
@@ -1079,7 +1078,7 @@ namespace ObdaRio
                     }
                     else if (objPendingWhatsapp.Type.ToLower() == "document")
                     {
-                        string extension = System.IO.Path.GetExtension(objPendingWhatsapp.FileName);
+                        string extension = Path.GetExtension(objPendingWhatsapp.FileName);
                         extension = extension.Replace(".", "");
                         httpWebRequest.ContentType = "application/pdf";
                     }
@@ -1234,7 +1233,7 @@ namespace ObdaRio
             try
             {
                 err.ErrorLog("Info:- Start Executing SMS Method");
-                SMSSetting SMSSetting = new SMSSetting();
+                SMSSetting smsSetting = new SMSSetting();
                 Boolean flagSend = false;
                 List<PendingSMS> objPendingSMSs = LXml.ReadToPendingSMS();
                 if (objPendingSMSs.Count > 0)
@@ -1263,7 +1262,7 @@ namespace ObdaRio
                             {
                                 if (!String.IsNullOrEmpty(Mb))
                                 {
-                                    flagSend = SendSMS(Mb, objPendingSMS.TemplateId, objPendingSMS.Message, SMSSetting);
+                                    flagSend = SendSMS(Mb, objPendingSMS.TemplateId, objPendingSMS.Message, smsSetting);
                                     allSent = allSent && flagSend;
                                 }
                             }
