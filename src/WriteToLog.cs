@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Diagnostics;
 
 namespace ObdaRio
 {
@@ -31,14 +30,14 @@ namespace ObdaRio
                 string docPath;
                 string filepath = System.Reflection.Assembly.GetExecutingAssembly().Location;
                 docPath = Path.GetDirectoryName(filepath);
-                docPath += "\\Documents\\Log\\BackUpLogFile_" + System.DateTime.Now.ToString("yyyyMMdd") + ".txt";
+                docPath += "\\Documents\\Log\\BackUpLogFile_" + DateTime.Now.ToString("yyyyMMdd") + ".txt";
                 // File.Create throws if the Log folder is missing; the catch then reports it to
                 // the console.
                 if (!File.Exists(docPath))
                 {
                     File.Create(docPath).Dispose();
                 }
-                File.AppendAllText(docPath, System.DateTime.Now.ToString() + "=>" + sErrMsg + Environment.NewLine);
+                File.AppendAllText(docPath, DateTime.Now.ToString() + "=>" + sErrMsg + Environment.NewLine);
             }
             catch (Exception ex)
             {
@@ -53,12 +52,12 @@ namespace ObdaRio
                 string docPath;
                 string filepath = System.Reflection.Assembly.GetExecutingAssembly().Location;
                 docPath = Path.GetDirectoryName(filepath);
-                docPath += "\\Documents\\Log\\ObdaRioErrorAlertLogFile_" + System.DateTime.Now.ToString("yyyyMMdd") + ".txt";
+                docPath += "\\Documents\\Log\\ObdaRioErrorAlertLogFile_" + DateTime.Now.ToString("yyyyMMdd") + ".txt";
                 if (!File.Exists(docPath))
                 {
                     File.Create(docPath).Dispose();
                 }
-                File.AppendAllText(docPath, System.DateTime.Now.ToString() + "=>" + sErrMsg + Environment.NewLine);
+                File.AppendAllText(docPath, DateTime.Now.ToString() + "=>" + sErrMsg + Environment.NewLine);
             }
             catch (Exception ex)
             {
